@@ -25,6 +25,7 @@ namespace My2AFCExp
         private double MeanS;
 
         private unsafe double** prx, ppost;
+        private Random rnd = new Random();
         public int CkForm;
         public FormPresentSt()
         {
@@ -454,10 +455,112 @@ namespace My2AFCExp
 			return a;
 		}
 
+		/// <summary>
+		/// A random index from 0 to n inclusive.
+		/// </summary>
+		private int imate(int n)
+		{
+			return rnd.Next(n + 1);
+		}
+
+		/// <summary>
+		/// Draws the marginals of M (the sum of each row) and of S (the sum of each column) of
+		/// p's table, each divided by its largest value so that its peak is drawn at 1.
+		/// </summary>
+		private unsafe void DrawMarg(Graphics g, Module1.Cond* p, Pen PM, Pen PS, Func<int, int> xm, Func<double, int> ym, Func<int, int> xs, Func<double, int> ys)
+		{
+			int i, j;
+			double mx = 0, sx = 0;
+			double* mm = stackalloc double[p->ITIImagesUp];
+			double* ms = stackalloc double[p->ITIImagesDw];
+
+			prx = p->pr;
+			for(j = 0; j < p->ITIImagesDw; j++){
+				ms[j] = 0;
+			}
+			for(i = 0; i < p->ITIImagesUp; i++){
+				mm[i] = 0;
+				for(j = 0; j < p->ITIImagesDw; j++){
+					mm[i] += prx[i][j];
+					ms[j] += prx[i][j];
+				}
+				mx = Math.Max(mx, mm[i]);
+			}
+			for(j = 0; j < p->ITIImagesDw; j++){
+				sx = Math.Max(sx, ms[j]);
+			}
+			for(i = 1; i < p->ITIImagesUp; i++){
+				g.DrawLine(PM, xm(i - 1), ym(mm[i - 1] / mx), xm(i), ym(mm[i] / mx));
+			}
+			for(j = 1; j < p->ITIImagesDw; j++){
+				g.DrawLine(PS, xs(j - 1), ys(ms[j - 1] / sx), xs(j), ys(ms[j] / sx));
+			}
+		}
+
+		/// <summary>
+		/// Redraws a prior chart with p's current table, then shows it in front of pictureBox1.
+		/// </summary>
+		private unsafe void ShowPrior(PictureBox pb, Module1.Cond* p, Func<int, int> xm, Func<double, int> ym, Func<int, int> xs, Func<double, int> ys)
+		{
+			Graphics g = Graphics.FromImage(pb.Image);
+			g.FillRectangle(Brushes.White, 0, 0, pb.Width, pb.Height);
+			g.DrawRectangle(Pens.Black, 0, 0, pb.Width - 1, pb.Height - 1);
+			DrawMarg(g, p, Pens.Red, Pens.Blue, xm, ym, xs, ys);
+			pb.Image = pb.Image;
+			pb.Show();
+			pb.BringToFront();
+		}
+
+		private unsafe void ShowPrior1()
+		{
+			ShowPrior(pictureBox2, Module1.id, PosXM1, PosYM1, PosXS1, PosYS1);
+		}
+
+		private unsafe void ShowPrior2()
+		{
+			ShowPrior(pictureBox3, Module1.ic, PosXM2, PosYM2, PosXS2, PosYS2);
+		}
+
+		/// <summary>
+		/// The result chart: the final marginals of both conditions, and their posterior means of
+		/// M and S as text.
+		/// </summary>
+		private unsafe void ShowImage4()
+		{
+			Graphics g = Graphics.FromImage(pictureBox4.Image);
+			Font font = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 30), GraphicsUnit.Pixel);
+			Module1.Cond* p;
+			Pen[] PM = { Pens.Red, Pens.Blue };
+			Pen[] PS = { Pens.Orange, Pens.Green };
+			string[] name = { "id", "ic" };
+			int k, i, j;
+
+			g.FillRectangle(Brushes.White, 0, 0, pictureBox4.Width, pictureBox4.Height);
+			g.DrawRectangle(Pens.Black, 0, 0, pictureBox4.Width - 1, pictureBox4.Height - 1);
+			for(k = 0; k < 2; k++){
+				p = (k == 0) ? Module1.id : Module1.ic;
+				DrawMarg(g, p, PM[k], PS[k], PosXM4, PosYM4, PosXS4, PosYS4);
+
+				ppost = p->pr;
+				MeanM = 0;
+				MeanS = 0;
+				for(i = 0; i < p->ITIImagesUp; i++){
+					for(j = 0; j < p->ITIImagesDw; j++){
+						MeanM += ppost[i][j] * p->M[i];
+						MeanS += ppost[i][j] * p->S[j];
+					}
+				}
+				g.DrawString(name[k] + ": M = " + MeanM.ToString("F3") + ", S = " + MeanS.ToString("F3"), font, new SolidBrush(PM[k].Color), 10, 10 + k * font.Height);
+			}
+			pictureBox4.Image = pictureBox4.Image;
+			pictureBox4.Show();
+			pictureBox4.BringToFront();
+		}
+
 
 		/// <summary>
 		/// Busy-waits for i milliseconds on the UI thread. No messages are handled in that time, so
-		/// the screen shows only what the last Update painted.
+		/// the screen shows only what the last DoEvents painted.
 		/// </summary>
 		public void MyWait(int i)
 		{
@@ -503,9 +606,9 @@ namespace My2AFCExp
 			wb = new SolidBrush(System.Drawing.Color.White);
 			g.FillRectangle(wb, 0, 0, pictureBox1.Width, pictureBox1.Height);
 
-			// Update must come before each wait, or the blank screen and the cross would never be
-			// painted.
-			this.Update();
+			// DoEvents must come before each wait, or the blank screen and the cross would never
+			// be painted.
+			Application.DoEvents();
 
 			// The screen stays blank for 500 ms, then the cross shows for 2000 ms.
 			MyWait(500);
@@ -523,7 +626,7 @@ namespace My2AFCExp
 
 			this.Text = "xt1 = " + Module1.ht->xt1;
 
-			this.Update();
+			Application.DoEvents();
 
 			MyWait(2000);
 
@@ -619,7 +722,7 @@ namespace My2AFCExp
 				s = "The experiment ended.";
 				SizeF sz = g2.MeasureString(s, font2);
 				g2.DrawString(s, font2, WB3, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
-				this.Update();
+				Application.DoEvents();
 
 				// The end message is held for 2000 ms before the final charts replace it.
 				MyWait(2000);
