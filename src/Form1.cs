@@ -83,6 +83,15 @@ namespace My2AFCExp
         #endregion
 
         /// <summary>
+        /// Starts a session: both conditions start afresh, then the presentation form opens.
+        /// </summary>
+        private void buttonGO_Click(object sender, System.EventArgs e)
+        {
+            Module1.Init();
+            new FormPresentSt().Show();
+        }
+
+        /// <summary>
         /// Closes only this form. The presentation form's close button instead exits the whole
         /// application with Application.Exit.
         /// </summary>
