@@ -32,7 +32,8 @@ public unsafe class Module1Tests
         }
         double mean = 0;
         for (int i = 0; i < p->ITIImagesUp; i++)
-            mean += MassOfM(p, m => m == p->M[i]) * p->M[i];
+            for (int j = 0; j < p->ITIImagesDw; j++)
+                mean += p->pr[i][j] * p->M[i];
         Assert.InRange(mean, 1.01, 1.07);
     }
 
