@@ -506,6 +506,7 @@ namespace My2AFCExp
 			g.FillRectangle(Brushes.White, 0, 0, pb.Width, pb.Height);
 			g.DrawRectangle(Pens.Black, 0, 0, pb.Width - 1, pb.Height - 1);
 			DrawMarg(g, p, Pens.Red, Pens.Blue, xm, ym, xs, ys);
+			g.Dispose();
 			pb.Image = pb.Image;
 			pb.Show();
 			pb.BringToFront();
@@ -532,6 +533,7 @@ namespace My2AFCExp
 			Module1.Cond* p;
 			Pen[] PM = { Pens.Red, Pens.Blue };
 			Pen[] PS = { Pens.Orange, Pens.Green };
+			Brush[] PB = { Brushes.Red, Brushes.Blue };
 			string[] name = { "id", "ic" };
 			int k, i, j;
 
@@ -550,8 +552,9 @@ namespace My2AFCExp
 						MeanS += ppost[i][j] * p->S[j];
 					}
 				}
-				g.DrawString(name[k] + ": M = " + MeanM.ToString("F3") + ", S = " + MeanS.ToString("F3"), font, new SolidBrush(PM[k].Color), 10, 10 + k * font.Height);
+				g.DrawString(name[k] + ": M = " + MeanM.ToString("F3") + ", S = " + MeanS.ToString("F3"), font, PB[k], 10, 10 + k * font.Height);
 			}
+			g.Dispose(); font.Dispose();
 			pictureBox4.Image = pictureBox4.Image;
 			pictureBox4.Show();
 			pictureBox4.BringToFront();
@@ -601,6 +604,7 @@ namespace My2AFCExp
 
 
 			pictureBox1.BringToFront();
+			pictureBox1.Image.Dispose();
 			pictureBox1.Image = new Bitmap(pictureBox1.Width, pictureBox1.Width);
 			g = Graphics.FromImage(pictureBox1.Image);
 			wb = new SolidBrush(System.Drawing.Color.White);
@@ -632,6 +636,7 @@ namespace My2AFCExp
 
 			pictureBox1.Image = pictureBox1.Image;
 			g.FillRectangle(wb, 0, 0, pictureBox1.Width, pictureBox1.Height);
+			g.Dispose(); wb.Dispose(); Wpen.Dispose();
 
 			this.Update();
 			buttonVLngrH.BringToFront();
@@ -671,6 +676,7 @@ namespace My2AFCExp
 			// going on to another trial.
 			if(Module1.hu < ssi-1){
 				pictureBox1.BringToFront();
+				pictureBox1.Image.Dispose();
 				pictureBox1.Image = new Bitmap(pictureBox1.Width, pictureBox1.Width);
 				g = Graphics.FromImage(pictureBox1.Image);
 				WB = new SolidBrush(System.Drawing.Color.White);
@@ -678,6 +684,7 @@ namespace My2AFCExp
 				this.Update();
 
 				pictureBox1.Image = pictureBox1.Image;
+				g.Dispose();
 				g = Graphics.FromImage(pictureBox1.Image);
 				font = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 30), GraphicsUnit.Pixel);
 				WB2 = new SolidBrush(System.Drawing.Color.Black);
@@ -698,6 +705,7 @@ namespace My2AFCExp
 				s = (Module1.hu + 1).ToString() + "/" + ssi.ToString();
 				sz = g.MeasureString(s, font);
 				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+				g.Dispose(); WB.Dispose(); WB2.Dispose(); font.Dispose();
 
 
 				ShowPrior1();
@@ -709,6 +717,7 @@ namespace My2AFCExp
 			}
 			else {
 				pictureBox1.BringToFront();
+				pictureBox1.Image.Dispose();
 				pictureBox1.Image = new Bitmap(pictureBox1.Width, pictureBox1.Width);
 				g2 = Graphics.FromImage(pictureBox1.Image);
 				hB = new SolidBrush(System.Drawing.Color.White);
@@ -716,6 +725,7 @@ namespace My2AFCExp
 				this.Update();
 
 				pictureBox1.Image = pictureBox1.Image;
+				g2.Dispose();
 				g2 = Graphics.FromImage(pictureBox1.Image);
 				font2 = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 20), GraphicsUnit.Pixel);
 				WB3 = new SolidBrush(System.Drawing.Color.Black);
@@ -729,6 +739,7 @@ namespace My2AFCExp
 
 				pictureBox1.Image = pictureBox1.Image;
 				g2.FillRectangle(hB, 0, 0, pictureBox1.Width, pictureBox1.Height);
+				g2.Dispose(); hB.Dispose(); WB3.Dispose(); font2.Dispose();
 
 				ShowPrior1();
 				ShowPrior2();
