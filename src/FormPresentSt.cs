@@ -348,13 +348,13 @@ namespace My2AFCExp
         }
 
 		/// <summary>
-		/// Maps index i across the chart width, from 0 at the left edge to ITIImagesUp-1 at the
+		/// Maps index i across the chart width, from 0 at the left edge to nM-1 at the
 		/// right edge. The count must be above 1.
 		/// </summary>
 		private unsafe int PosXM1(int i)
 		{
 			int a;
-			a = (int)(pictureBox2.Width * (double)i/(Module1.id->ITIImagesUp-1));
+			a = (int)(pictureBox2.Width * (double)i/(Module1.id->nM-1));
 
 			return a;
 		}
@@ -372,7 +372,7 @@ namespace My2AFCExp
 		private unsafe int PosXS1(int i)
 		{
 			int a;
-			a = (int)(pictureBox2.Width * (double)i/(Module1.id->ITIImagesDw-1));
+			a = (int)(pictureBox2.Width * (double)i/(Module1.id->nS-1));
 
 			return a;
 		}
@@ -389,7 +389,7 @@ namespace My2AFCExp
 		private unsafe int PosXM2(int i)
 		{
 			int a;
-			a = (int)(pictureBox3.Width * (double)i/(Module1.ic->ITIImagesUp-1));
+			a = (int)(pictureBox3.Width * (double)i/(Module1.ic->nM-1));
 
 			return a;
 		}
@@ -406,7 +406,7 @@ namespace My2AFCExp
 		private unsafe int PosXS2(int i)
 		{
 			int a;
-			a = (int)(pictureBox3.Width * (double)i/(Module1.ic->ITIImagesDw-1));
+			a = (int)(pictureBox3.Width * (double)i/(Module1.ic->nS-1));
 
 			return a;
 		}
@@ -423,7 +423,7 @@ namespace My2AFCExp
 		private unsafe int PosXM4(int i)
 		{
 			int a;
-			a = (int)(pictureBox4.Width * (double)i/(Module1.ic->ITIImagesUp-1));
+			a = (int)(pictureBox4.Width * (double)i/(Module1.ic->nM-1));
 
 			return a;
 		}
@@ -442,7 +442,7 @@ namespace My2AFCExp
 		private unsafe int PosXS4(int i)
 		{
 			int a;
-			a = (int)(pictureBox4.Width * (double)i/(Module1.ic->ITIImagesDw-1));
+			a = (int)(pictureBox4.Width * (double)i/(Module1.ic->nS-1));
 
 			return a;
 		}
@@ -471,28 +471,28 @@ namespace My2AFCExp
 		{
 			int i, j;
 			double mx = 0, sx = 0;
-			double* mm = stackalloc double[p->ITIImagesUp];
-			double* ms = stackalloc double[p->ITIImagesDw];
+			double* mm = stackalloc double[p->nM];
+			double* ms = stackalloc double[p->nS];
 
 			prx = p->pr;
-			for(j = 0; j < p->ITIImagesDw; j++){
+			for(j = 0; j < p->nS; j++){
 				ms[j] = 0;
 			}
-			for(i = 0; i < p->ITIImagesUp; i++){
+			for(i = 0; i < p->nM; i++){
 				mm[i] = 0;
-				for(j = 0; j < p->ITIImagesDw; j++){
+				for(j = 0; j < p->nS; j++){
 					mm[i] += prx[i][j];
 					ms[j] += prx[i][j];
 				}
 				mx = Math.Max(mx, mm[i]);
 			}
-			for(j = 0; j < p->ITIImagesDw; j++){
+			for(j = 0; j < p->nS; j++){
 				sx = Math.Max(sx, ms[j]);
 			}
-			for(i = 1; i < p->ITIImagesUp; i++){
+			for(i = 1; i < p->nM; i++){
 				g.DrawLine(PM, xm(i - 1), ym(mm[i - 1] / mx), xm(i), ym(mm[i] / mx));
 			}
-			for(j = 1; j < p->ITIImagesDw; j++){
+			for(j = 1; j < p->nS; j++){
 				g.DrawLine(PS, xs(j - 1), ys(ms[j - 1] / sx), xs(j), ys(ms[j] / sx));
 			}
 		}
@@ -546,8 +546,8 @@ namespace My2AFCExp
 				ppost = p->pr;
 				MeanM = 0;
 				MeanS = 0;
-				for(i = 0; i < p->ITIImagesUp; i++){
-					for(j = 0; j < p->ITIImagesDw; j++){
+				for(i = 0; i < p->nM; i++){
+					for(j = 0; j < p->nS; j++){
 						MeanM += ppost[i][j] * p->M[i];
 						MeanS += ppost[i][j] * p->S[j];
 					}

@@ -16,8 +16,8 @@ namespace My2AFCExp
         public struct Cond
         {
             public int nPresent;        // trials of this condition
-            public int ITIImagesUp;     // points of the M grid
-            public int ITIImagesDw;     // points of the S grid
+            public int nM;              // points of the M grid
+            public int nS;              // points of the S grid
             public double hS;           // half-length in px of the horizontal line
             public double xt1;          // the stimulus of this condition's next trial
             public int ChoosenAlt;      // 1 for 縦 > 横, 0 for 縦 < 横
@@ -57,22 +57,22 @@ namespace My2AFCExp
 
             p = (Cond*)@new((uint)sizeof(Cond));
             p->nPresent = 50;
-            p->ITIImagesUp = 31;
-            p->ITIImagesDw = 20;
+            p->nM = 31;
+            p->nS = 20;
             p->hS = 100;
             p->xt1 = 1.0;
             p->ChoosenAlt = 0;
-            p->M = (double*)@new((uint)(sizeof(double) * p->ITIImagesUp));
-            p->S = (double*)@new((uint)(sizeof(double) * p->ITIImagesDw));
-            p->pr = (double**)@new((uint)(sizeof(double*) * p->ITIImagesUp));
-            for(j = 0; j < p->ITIImagesDw; j++){
+            p->M = (double*)@new((uint)(sizeof(double) * p->nM));
+            p->S = (double*)@new((uint)(sizeof(double) * p->nS));
+            p->pr = (double**)@new((uint)(sizeof(double*) * p->nM));
+            for(j = 0; j < p->nS; j++){
                 p->S[j] = 0.01 * (j + 1);
             }
-            for(i = 0; i < p->ITIImagesUp; i++){
+            for(i = 0; i < p->nM; i++){
                 p->M[i] = 0.70 + 0.02 * i;
-                p->pr[i] = (double*)@new((uint)(sizeof(double) * p->ITIImagesDw));
-                for(j = 0; j < p->ITIImagesDw; j++){
-                    p->pr[i][j] = 1.0 / (p->ITIImagesUp * p->ITIImagesDw);
+                p->pr[i] = (double*)@new((uint)(sizeof(double) * p->nS));
+                for(j = 0; j < p->nS; j++){
+                    p->pr[i][j] = 1.0 / (p->nM * p->nS);
                 }
             }
             return p;
@@ -98,15 +98,15 @@ namespace My2AFCExp
             double e, h, pt, q, best;
 
             best = double.MaxValue;
-            for(k = 0; k < p->ITIImagesUp; k++){
+            for(k = 0; k < p->nM; k++){
                 e = 0;
                 for(r = 0; r < 2; r++){
                     // pt is P(r), and h is -sum q log q over the unnormalised posterior q, so
                     // P(r) times the entropy of the posterior is h + pt log pt.
                     pt = 0;
                     h = 0;
-                    for(i = 0; i < p->ITIImagesUp; i++){
-                        for(j = 0; j < p->ITIImagesDw; j++){
+                    for(i = 0; i < p->nM; i++){
+                        for(j = 0; j < p->nS; j++){
                             q = p->pr[i][j] * lk(p, r, p->M[k], i, j);
                             pt += q;
                             if(q > 0) h -= q * Math.Log(q);
@@ -130,14 +130,14 @@ namespace My2AFCExp
             double t;
 
             t = 0;
-            for(i = 0; i < p->ITIImagesUp; i++){
-                for(j = 0; j < p->ITIImagesDw; j++){
+            for(i = 0; i < p->nM; i++){
+                for(j = 0; j < p->nS; j++){
                     p->pr[i][j] *= lk(p, p->ChoosenAlt, p->xt1, i, j);
                     t += p->pr[i][j];
                 }
             }
-            for(i = 0; i < p->ITIImagesUp; i++){
-                for(j = 0; j < p->ITIImagesDw; j++){
+            for(i = 0; i < p->nM; i++){
+                for(j = 0; j < p->nS; j++){
                     p->pr[i][j] /= t;
                 }
             }

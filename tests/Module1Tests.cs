@@ -10,8 +10,8 @@ public unsafe class Module1Tests
     static double MassOfM(Module1.Cond* p, Func<double, bool> which)
     {
         double t = 0;
-        for (int i = 0; i < p->ITIImagesUp; i++)
-            for (int j = 0; j < p->ITIImagesDw; j++)
+        for (int i = 0; i < p->nM; i++)
+            for (int j = 0; j < p->nS; j++)
                 if (which(p->M[i])) t += p->pr[i][j];
         return t;
     }
@@ -31,8 +31,8 @@ public unsafe class Module1Tests
             Module1.ov(p);
         }
         double mean = 0;
-        for (int i = 0; i < p->ITIImagesUp; i++)
-            for (int j = 0; j < p->ITIImagesDw; j++)
+        for (int i = 0; i < p->nM; i++)
+            for (int j = 0; j < p->nS; j++)
                 mean += p->pr[i][j] * p->M[i];
         Assert.InRange(mean, 1.01, 1.07);
     }
