@@ -216,10 +216,10 @@ namespace My2AFCExp
                 pictureBox1.Top = 0; pictureBox1.Left = 0;
 
                 pictureBox1.Width = this.ClientSize.Width;
-                Module1.hz = pictureBox1.Width / 2;
+                Module1.cx = pictureBox1.Width / 2;
 
                 pictureBox1.Height = this.ClientSize.Height;
-                Module1.hy = pictureBox1.Height / 2;
+                Module1.cy = pictureBox1.Height / 2;
 
 
                 // These are fixed fractions of the height. For a height of 900, hx is 420 and hw
@@ -302,14 +302,14 @@ namespace My2AFCExp
 
                 Module1.ov(Module1.id);
                 Module1.ov(Module1.ic);
-                Module1.hu = 0;
+                Module1.trial = 0;
 
                 pictureBox1.Image = pictureBox1.Image;
                 g.FillRectangle(WB, 0, 0, pictureBox1.Width, pictureBox1.Height);
                  // There are two entries per nPresent, one for each condition. With nPresent of
                  // 50, the first progress text reads "1/100".
                  ssi = Module1.id->nPresent*2;
-                 s = (Module1.hu + 1).ToString() + "/" + ssi.ToString();
+                 s = (Module1.trial + 1).ToString() + "/" + ssi.ToString();
                 sz = g.MeasureString(s, font);
                 g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
 
@@ -330,19 +330,19 @@ namespace My2AFCExp
                 else {
                     mbsize = 0xFFFFFFFF;
                 }
-                Module1.hv = (int*)Module1.@new((uint)mbsize);
+                Module1.StSer = (int*)Module1.@new((uint)mbsize);
 
 				// The first nPresent entries are 1 and the rest are 2, so each condition gets
 				// exactly nPresent trials before the shuffle.
 				for(x = 0; x < Module1.id->nPresent; x++){
-                    Module1.hv[x] = 1;
-                    Module1.hv[Module1.id->nPresent+x] = 2;
+                    Module1.StSer[x] = 1;
+                    Module1.StSer[Module1.id->nPresent+x] = 2;
                 }
 
 				// This walks from the last index down to 1 and swaps each entry with the index
 				// imate returns. That index must lie between 0 and ssi.
 				for(ssi = Module1.id->nPresent*2-1; ssi>0; ssi--){
-					SerSwap(ssi, imate(ssi), (int*)Module1.hv);
+					SerSwap(ssi, imate(ssi), (int*)Module1.StSer);
 				}
             }
         }
@@ -590,13 +590,12 @@ namespace My2AFCExp
 			Brush wb = null;
 			Wpen = null;
 
-			// An entry of 1 selects id for this trial and any other value selects ic. hu is the
-			// trial number.
-			if(Module1.hv[Module1.hu] == 1){
-				Module1.ht = Module1.id;
+			// An entry of 1 selects id for this trial and any other value selects ic.
+			if(Module1.StSer[Module1.trial] == 1){
+				Module1.cur = Module1.id;
 			}
 			else {
-				Module1.ht = Module1.ic;
+				Module1.cur = Module1.ic;
 			}
 			buttonReady.Hide();
 			pictureBox2.Hide(); // Ｈｉｓｔｏｇｒａｍを隠す
@@ -626,9 +625,9 @@ namespace My2AFCExp
 			// The horizontal half-length always comes from id. Only the vertical half-length
 			// follows the current condition.
 			g.DrawLine(Wpen, (int)(x - Module1.id->hS), (int)y, (int)(x+Module1.id->hS), (int)y);
-			g.DrawLine(Wpen, (int)x, (int)(y - Module1.nz(Module1.ht, Module1.ht->xt1)), (int)x, (int)(y+Module1.nz(Module1.ht, Module1.ht->xt1)));
+			g.DrawLine(Wpen, (int)x, (int)(y - Module1.nz(Module1.cur, Module1.cur->xt1)), (int)x, (int)(y+Module1.nz(Module1.cur, Module1.cur->xt1)));
 
-			this.Text = "xt1 = " + Module1.ht->xt1;
+			this.Text = "xt1 = " + Module1.cur->xt1;
 
 			Application.DoEvents();
 
@@ -667,14 +666,14 @@ namespace My2AFCExp
 
 			buttonVLngrH.Hide();
 			buttonVShtrH.Hide();
-			// ow is called on ht before any other step, while ht still refers to the trial that
+			// ow is called on cur before any other step, while cur still refers to the trial that
 			// was just answered.
-			Module1.ow(Module1.ht);
+			Module1.ow(Module1.cur);
 
 			ssi = Module1.id->nPresent*2;
 			// The last trial index is 2 * nPresent - 1. Reaching it ends the session instead of
 			// going on to another trial.
-			if(Module1.hu < ssi-1){
+			if(Module1.trial < ssi-1){
 				pictureBox1.BringToFront();
 				pictureBox1.Image.Dispose();
 				pictureBox1.Image = new Bitmap(pictureBox1.Width, pictureBox1.Width);
@@ -693,16 +692,16 @@ namespace My2AFCExp
 				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
 				this.Update();
 
-				Module1.ov(Module1.ht);
+				Module1.ov(Module1.cur);
 
-				// hu is advanced after ov, so the progress text shows the next trial number.
-				Module1.hu = Module1.hu + 1;
+				// trial is advanced after ov, so the progress text shows the next trial number.
+				Module1.trial = Module1.trial + 1;
 
 
 				pictureBox1.Image = pictureBox1.Image;
 				g.FillRectangle(WB, 0, 0, pictureBox1.Width, pictureBox1.Height);
 				ssi = Module1.id->nPresent*2;
-				s = (Module1.hu + 1).ToString() + "/" + ssi.ToString();
+				s = (Module1.trial + 1).ToString() + "/" + ssi.ToString();
 				sz = g.MeasureString(s, font);
 				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
 				g.Dispose(); WB.Dispose(); WB2.Dispose(); font.Dispose();
@@ -754,14 +753,14 @@ namespace My2AFCExp
 		{
 			// The longer button stores 1 and the shorter button stores 0. The value must be set
 			// before CheckResponse reads it.
-			Module1.ht->ChoosenAlt = 1;
+			Module1.cur->ChoosenAlt = 1;
 
 			CheckResponse();
 		}
 
 		private unsafe void buttonVShtrH_Click(object sender, System.EventArgs e)
 		{
-			Module1.ht->ChoosenAlt = 0;
+			Module1.cur->ChoosenAlt = 0;
 			CheckResponse();
 		}
 

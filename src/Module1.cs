@@ -26,10 +26,10 @@ namespace My2AFCExp
             public double** pr;         // pr[i][j]: probability of M[i] and S[j]
         }
 
-        public static int hz, hy, hx, hw;
-        public static int hu;
-        public static int* hv;
-        public static Cond* id, ic, ht;
+        public static int cx, cy, hx, hw;
+        public static int trial;
+        public static int* StSer;
+        public static Cond* id, ic, cur;
 
         public static void* @new(uint n)
         {

@@ -37,8 +37,8 @@ public unsafe class FormTests
         }
         Assert.True(f.Controls["pictureBox4"].Visible);
         Assert.True(f.Controls["buttonClose"].Visible);
-        Assert.Equal(3, Module1.hu);
-        Assert.Equal(new[] { 1, 1, 2, 2 }, Enumerable.Range(0, 4).Select(i => Module1.hv[i]).OrderBy(v => v));
+        Assert.Equal(3, Module1.trial);
+        Assert.Equal(new[] { 1, 1, 2, 2 }, Enumerable.Range(0, 4).Select(i => Module1.StSer[i]).OrderBy(v => v));
         f.Close();
     }
 }
