@@ -288,8 +288,8 @@ namespace My2AFCExp
                 buttonClose.BringToFront();
 
 
-                // The message is drawn and Update is called before the ov calls, so it is on
-                // screen while they run.
+                // The message is drawn and Update is called before the ChooseNext calls, so it is
+                // on screen while they run.
                 pictureBox1.BringToFront();
                 pictureBox1.Image = pictureBox1.Image;
                 g = Graphics.FromImage(pictureBox1.Image);
@@ -300,8 +300,8 @@ namespace My2AFCExp
                 g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
                 this.Update();
 
-                Module1.ov(Module1.id);
-                Module1.ov(Module1.ic);
+                Module1.ChooseNext(Module1.id);
+                Module1.ChooseNext(Module1.ic);
                 Module1.trial = 0;
 
                 pictureBox1.Image = pictureBox1.Image;
@@ -340,9 +340,9 @@ namespace My2AFCExp
                 }
 
 				// This walks from the last index down to 1 and swaps each entry with the index
-				// imate returns. That index must lie between 0 and ssi.
+				// RandomIndex returns. That index must lie between 0 and ssi.
 				for(ssi = Module1.id->nPresent*2-1; ssi>0; ssi--){
-					SerSwap(ssi, imate(ssi), (int*)Module1.StSer);
+					SerSwap(ssi, RandomIndex(ssi), (int*)Module1.StSer);
 				}
             }
         }
@@ -458,7 +458,7 @@ namespace My2AFCExp
 		/// <summary>
 		/// A random index from 0 to n inclusive.
 		/// </summary>
-		private int imate(int n)
+		private int RandomIndex(int n)
 		{
 			return rnd.Next(n + 1);
 		}
@@ -625,7 +625,7 @@ namespace My2AFCExp
 			// The horizontal half-length always comes from id. Only the vertical half-length
 			// follows the current condition.
 			g.DrawLine(Wpen, (int)(x - Module1.id->hS), (int)y, (int)(x+Module1.id->hS), (int)y);
-			g.DrawLine(Wpen, (int)x, (int)(y - Module1.nz(Module1.cur, Module1.cur->xt1)), (int)x, (int)(y+Module1.nz(Module1.cur, Module1.cur->xt1)));
+			g.DrawLine(Wpen, (int)x, (int)(y - Module1.VertHalf(Module1.cur, Module1.cur->xt1)), (int)x, (int)(y+Module1.VertHalf(Module1.cur, Module1.cur->xt1)));
 
 			this.Text = "xt1 = " + Module1.cur->xt1;
 
@@ -666,9 +666,9 @@ namespace My2AFCExp
 
 			buttonVLngrH.Hide();
 			buttonVShtrH.Hide();
-			// ow is called on cur before any other step, while cur still refers to the trial that
-			// was just answered.
-			Module1.ow(Module1.cur);
+			// RecordAnswer is called on cur before any other step, while cur still refers to the
+			// trial that was just answered.
+			Module1.RecordAnswer(Module1.cur);
 
 			ssi = Module1.id->nPresent*2;
 			// The last trial index is 2 * nPresent - 1. Reaching it ends the session instead of
@@ -692,9 +692,9 @@ namespace My2AFCExp
 				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
 				this.Update();
 
-				Module1.ov(Module1.cur);
+				Module1.ChooseNext(Module1.cur);
 
-				// trial is advanced after ov, so the progress text shows the next trial number.
+				// trial is advanced after ChooseNext, so the progress text shows the next trial number.
 				Module1.trial = Module1.trial + 1;
 
 

@@ -92,7 +92,7 @@ namespace My2AFCExp
         /// Sets p->xt1 to the candidate after whose answer the table has the least expected
         /// entropy.
         /// </summary>
-        public static void ov(Cond* p)
+        public static void ChooseNext(Cond* p)
         {
             int k, r, i, j;
             double e, h, pt, q, best;
@@ -124,7 +124,7 @@ namespace My2AFCExp
         /// <summary>
         /// Records the answer p->ChoosenAlt to p->xt1 in p's table, and normalises it.
         /// </summary>
-        public static void ow(Cond* p)
+        public static void RecordAnswer(Cond* p)
         {
             int i, j;
             double t;
@@ -146,7 +146,7 @@ namespace My2AFCExp
         /// <summary>
         /// The vertical half-length in px for stimulus x.
         /// </summary>
-        public static double nz(Cond* p, double x)
+        public static double VertHalf(Cond* p, double x)
         {
             return p->hS * x;
         }

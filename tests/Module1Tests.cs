@@ -22,13 +22,13 @@ public unsafe class Module1Tests
         Module1.Init();
         Module1.Cond* p = Module1.id;
         var rnd = new Random(1);
-        Module1.ov(p);
+        Module1.ChooseNext(p);
         for (int n = 0; n < p->nPresent; n++)
         {
             double yes = 1.0 / (1.0 + Math.Exp(-(p->xt1 - 1.04) / 0.02));
             p->ChoosenAlt = rnd.NextDouble() < yes ? 1 : 0;
-            Module1.ow(p);
-            Module1.ov(p);
+            Module1.RecordAnswer(p);
+            Module1.ChooseNext(p);
         }
         double mean = 0;
         for (int i = 0; i < p->nM; i++)
@@ -45,8 +45,8 @@ public unsafe class Module1Tests
         Module1.id->xt1 = Module1.ic->xt1 = 1.0;
         Module1.id->ChoosenAlt = 1;
         Module1.ic->ChoosenAlt = 0;
-        Module1.ow(Module1.id);
-        Module1.ow(Module1.ic);
+        Module1.RecordAnswer(Module1.id);
+        Module1.RecordAnswer(Module1.ic);
         Assert.True(MassOfM(Module1.id, m => m < 0.999) > below + 0.1);
         Assert.True(MassOfM(Module1.ic, m => m > 1.001) > above + 0.1);
         Assert.Equal(1.0, MassOfM(Module1.id, m => true), 9);
