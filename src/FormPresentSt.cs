@@ -293,11 +293,11 @@ namespace My2AFCExp
                 pictureBox1.BringToFront();
                 pictureBox1.Image = pictureBox1.Image;
                 g = Graphics.FromImage(pictureBox1.Image);
-                font = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 30), GraphicsUnit.Pixel);
+                font = new Font("ＭＳ ゴシック", this.ClientSize.Height / 30, GraphicsUnit.Pixel);
                 WB2 = new SolidBrush(System.Drawing.Color.Black);
                 s = "I am calculating.";
                 SizeF sz = g.MeasureString(s, font);
-                g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+                g.DrawString(s, font, WB2, (float)((this.ClientSize.Width - sz.Width) / 2.0), this.ClientSize.Height / 2);
                 this.Update();
 
                 Module1.ChooseNext(Module1.id);
@@ -311,7 +311,7 @@ namespace My2AFCExp
                  ssi = Module1.id->nPresent*2;
                  s = (Module1.trial + 1).ToString() + "/" + ssi.ToString();
                 sz = g.MeasureString(s, font);
-                g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+                g.DrawString(s, font, WB2, (float)((this.ClientSize.Width - sz.Width) / 2.0), this.ClientSize.Height / 2);
 
                 ShowPrior1();
                 ShowPrior2();
@@ -330,7 +330,7 @@ namespace My2AFCExp
                 else {
                     mbsize = 0xFFFFFFFF;
                 }
-                Module1.StSer = (int*)Module1.@new((uint)mbsize);
+                Module1.StSer = (int*)Module1.@new(mbsize);
 
 				// The first nPresent entries are 1 and the rest are 2, so each condition gets
 				// exactly nPresent trials before the shuffle.
@@ -342,7 +342,7 @@ namespace My2AFCExp
 				// This walks from the last index down to 1 and swaps each entry with the index
 				// RandomIndex returns. That index must lie between 0 and ssi.
 				for(ssi = Module1.id->nPresent*2-1; ssi>0; ssi--){
-					SerSwap(ssi, RandomIndex(ssi), (int*)Module1.StSer);
+					SerSwap(ssi, RandomIndex(ssi), Module1.StSer);
 				}
             }
         }
@@ -529,7 +529,7 @@ namespace My2AFCExp
 		private unsafe void ShowImage4()
 		{
 			Graphics g = Graphics.FromImage(pictureBox4.Image);
-			Font font = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 30), GraphicsUnit.Pixel);
+			Font font = new Font("ＭＳ ゴシック", this.ClientSize.Height / 30, GraphicsUnit.Pixel);
 			Module1.Cond* p;
 			Pen[] PM = { Pens.Red, Pens.Blue };
 			Pen[] PS = { Pens.Orange, Pens.Green };
@@ -685,11 +685,11 @@ namespace My2AFCExp
 				pictureBox1.Image = pictureBox1.Image;
 				g.Dispose();
 				g = Graphics.FromImage(pictureBox1.Image);
-				font = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 30), GraphicsUnit.Pixel);
+				font = new Font("ＭＳ ゴシック", this.ClientSize.Height / 30, GraphicsUnit.Pixel);
 				WB2 = new SolidBrush(System.Drawing.Color.Black);
 				s = "I am calculating.";
 				SizeF sz = g.MeasureString(s, font);
-				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+				g.DrawString(s, font, WB2, (float)((this.ClientSize.Width - sz.Width) / 2.0), this.ClientSize.Height / 2);
 				this.Update();
 
 				Module1.ChooseNext(Module1.cur);
@@ -703,7 +703,7 @@ namespace My2AFCExp
 				ssi = Module1.id->nPresent*2;
 				s = (Module1.trial + 1).ToString() + "/" + ssi.ToString();
 				sz = g.MeasureString(s, font);
-				g.DrawString(s, font, WB2, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+				g.DrawString(s, font, WB2, (float)((this.ClientSize.Width - sz.Width) / 2.0), this.ClientSize.Height / 2);
 				g.Dispose(); WB.Dispose(); WB2.Dispose(); font.Dispose();
 
 
@@ -726,11 +726,11 @@ namespace My2AFCExp
 				pictureBox1.Image = pictureBox1.Image;
 				g2.Dispose();
 				g2 = Graphics.FromImage(pictureBox1.Image);
-				font2 = new Font("ＭＳ ゴシック", (int)(this.ClientSize.Height / 20), GraphicsUnit.Pixel);
+				font2 = new Font("ＭＳ ゴシック", this.ClientSize.Height / 20, GraphicsUnit.Pixel);
 				WB3 = new SolidBrush(System.Drawing.Color.Black);
 				s = "The experiment ended.";
 				SizeF sz = g2.MeasureString(s, font2);
-				g2.DrawString(s, font2, WB3, (float)(((int)this.ClientSize.Width - sz.Width) / 2.0), (int)(this.ClientSize.Height / 2));
+				g2.DrawString(s, font2, WB3, (float)((this.ClientSize.Width - sz.Width) / 2.0), this.ClientSize.Height / 2);
 				Application.DoEvents();
 
 				// The end message is held for 2000 ms before the final charts replace it.

@@ -33,7 +33,7 @@ namespace My2AFCExp
 
         public static void* @new(uint n)
         {
-            return (void*)Marshal.AllocHGlobal((IntPtr)(long)n);
+            return (void*)Marshal.AllocHGlobal((IntPtr)n);
         }
 
         public static uint GetTickCount()
