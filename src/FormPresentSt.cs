@@ -201,8 +201,6 @@ namespace My2AFCExp
             Brush WB2 = null;
             Pen Bpen = null;
 
-            font = null;
-            WB2 = null;
             s = null;
 
             if(CkForm == 0){
@@ -658,11 +656,8 @@ namespace My2AFCExp
 			Font font = null, font2 = null;
 			Brush WB2 = null, WB3, WB = null, hB;
 			WB3 = null;
-			WB2 = null;
-			WB = null;
 			s = null;
 			hB = null;
-			font2 = null;
 
 			buttonVLngrH.Hide();
 			buttonVShtrH.Hide();
