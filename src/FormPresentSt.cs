@@ -322,11 +322,11 @@ namespace My2AFCExp
                 // The buffer holds 2 * nPresent four-byte ints, so nPresent of 50 gives 400 bytes.
                 // A product that would pass uint.MaxValue is held at that maximum.
                 mbsize = (uint)(Module1.id->nPresent)*2;
-                if(mbsize <= uint.MaxValue / 4){
-                    mbsize *= 4;
+                if(mbsize <= uint.MaxValue / sizeof(int)){
+                    mbsize *= sizeof(int);
                 }
                 else {
-                    mbsize = 0xFFFFFFFF;
+                    mbsize = uint.MaxValue;
                 }
                 Module1.StSer = (int*)Module1.@new(mbsize);
 
