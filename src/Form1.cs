@@ -37,7 +37,7 @@ namespace My2AFCExp
             base.Dispose(disposing);
         }
 
-        #region Windows Form Designer generated code"
+        #region Windows Form Designer generated code
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.

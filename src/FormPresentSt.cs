@@ -50,7 +50,7 @@ namespace My2AFCExp
             base.Dispose(disposing);
         }
 
-        #region Windows Form Designer generated code"
+        #region Windows Form Designer generated code
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
@@ -571,10 +571,10 @@ namespace My2AFCExp
 
 				// The arithmetic is unchecked, so adding i to the tick value wraps instead of
 				// throwing.
-				t1 = Module1.GetTickCount();;
+				t1 = Module1.GetTickCount();
 				do
 				{
-					t2 = (int)Module1.GetTickCount();;
+					t2 = (int)Module1.GetTickCount();
 				} while(t2 < (int)t1+i);
 			}
 		}
